@@ -83,6 +83,7 @@ namespace RegWrapperP
             r.EvalDays = 30;
             r.EvaluationType = SyD.Shareware.EvaluationMode.Constant;
             r.RegisterClicked += new SyD.Shareware.Registration.RegisterEventHandler(r_RegisterClicked);
+            r.BeforeDisplayRegistrationReminder += new System.ComponentModel.CancelEventHandler(r_BeforeDisplayRegistrationReminder);
             r.SoftNagPeriod = 1;
             r.UseSoftNag = true;
             r.HardNagDays = 15;
