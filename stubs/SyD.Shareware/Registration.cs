@@ -50,7 +50,7 @@ namespace SyD.Shareware
             }
             string[] lines = File.ReadAllLines(record);
             firstUse = DateTime.Parse(lines[0], CultureInfo.InvariantCulture);
-            version = lines.Length > 1 ? lines[1] : null;
+            version = lines.Length > 1 && lines[1] != "" ? lines[1] : null;
         }
 
         private void Save()
