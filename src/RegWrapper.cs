@@ -11,7 +11,7 @@ namespace RegWrapperP
     public class RegInstaller : Installer
     {
         // Name for Setup Information
-        private const string csDbg = "CCDIS/p Setup";
+        private const string cstrName = "CCDIS/p Setup";
         // Description
         private const string cstrDescription = "CCDIS/p";
 
